@@ -30,7 +30,8 @@ public class ShellExtTests
     public void CopyHookRefusesOnlyTheItemsOwnFolder()
     {
         string file = Path.GetTempFileName(), folder = Path.GetDirectoryName(file);
-        Func<uint, string, string, uint> call = (func, src, dest) => new DesktopCopyHook().CopyCallback(IntPtr.Zero, func, 0, src, 0, dest, 0);
+        var hook = new DesktopCopyHook();
+        Func<uint, string, string, uint> call = (func, src, dest) => hook.CopyCallback(IntPtr.Zero, func, 0, src, 0, dest, 0);
         Assert.Equal(NativeMethods.IDNO, call(1 /* move */, file, folder));
         Assert.Equal(NativeMethods.IDYES, call(1, file, "/"));
         Assert.Equal(NativeMethods.IDYES, call(3 /* delete */, file, folder));
